@@ -116,7 +116,7 @@ namespace FenvoVel
                     respLen = uart.Receive(mRespBuf, mRespBuf.Length);
                     if (respLen > 6)
                     {
-                        string strResp = Encoding.Default.GetString(mRespBuf).Trim('\0');
+                        string strResp = Encoding.Default.GetString(mRespBuf, 0, respLen).Trim('\0');
                         if (logObj != null)
                         {
                             string detailInfo = "[" + DateTime.Now.ToString("MM/dd HH:mm:ss.fff", DateTimeFormatInfo.InvariantInfo) + "]: " + strResp + "\r\n";
@@ -131,10 +131,9 @@ namespace FenvoVel
                             }
 
                             // The first line is parsed and scaled by 1000; a failed parse gives 0
-                            // with true.
-                            float.TryParse(val[0], out current);
+                            // with false.
+                            bRet = float.TryParse(val[0], NumberStyles.Float, CultureInfo.InvariantCulture, out current);
                             current = current * 1000;
-                            bRet = true;
                             break;
                         }
 

@@ -35,7 +35,7 @@ namespace FenvoVel
                 uart.Send("#*#*INS220\r\n");
                 respLen = uart.Receive(mRespBuf, mRespBuf.Length);
                 // Only checks that the reply holds a line break; the content is not checked.
-                if (respLen < 4 || !Encoding.Default.GetString(mRespBuf).Trim('\0').Contains("\r\n"))
+                if (respLen < 4 || !Encoding.Default.GetString(mRespBuf, 0, respLen).Trim('\0').Contains("\r\n"))
                 {
                     bRet = false;
                 }
@@ -74,7 +74,7 @@ namespace FenvoVel
                 // at offset 5.
                 if (respLen > 11)
                 {
-                    string strResp = Encoding.Default.GetString(mRespBuf).Trim('\0');
+                    string strResp = Encoding.Default.GetString(mRespBuf, 0, respLen).Trim('\0');
                     if (logObj != null)
                     {
                         string detailInfo = "[" + DateTime.Now.ToString("MM/dd HH:mm:ss.fff", DateTimeFormatInfo.InvariantInfo) + "]: " + strResp + "\r\n";
@@ -86,8 +86,7 @@ namespace FenvoVel
                         // prefix, e.g. "#*RD 12.345..." gives "12.345". Unlike the other ammeters,
                         // no ×1000 scaling is applied.
                         string valStr = strResp.Substring(5, 6);
-                        float.TryParse(valStr, out current);
-                        bRet = true;
+                        bRet = float.TryParse(valStr, NumberStyles.Float, CultureInfo.InvariantCulture, out current);
                     }
                    
                 }

@@ -40,7 +40,7 @@ namespace FenvoVel
                 {
                     uart.Send(cmdBuf[i]);
                     respLen = uart.Receive(mRespBuf, mRespBuf.Length);
-                    if (respLen < 4 || !Encoding.Default.GetString(mRespBuf).Trim('\0').Contains("=>\r\n"))
+                    if (respLen < 4 || !Encoding.Default.GetString(mRespBuf, 0, respLen).Trim('\0').Contains("=>\r\n"))
                     {
                         bRet = false;
                         break;
@@ -84,7 +84,7 @@ namespace FenvoVel
                 if (respLen > 6)
                 {
 
-                    string strResp = Encoding.Default.GetString(mRespBuf).Trim('\0');
+                    string strResp = Encoding.Default.GetString(mRespBuf, 0, respLen).Trim('\0');
                     if (logObj != null)
                     {
                         string detailInfo = "[" + DateTime.Now.ToString("MM/dd HH:mm:ss.fff", DateTimeFormatInfo.InvariantInfo) + "]: " + strResp + "\r\n";
@@ -95,12 +95,11 @@ namespace FenvoVel
                         string[] val = strResp.Split('\r');
                         if (val.Count() > 1)
                         {
-                            // A value that does not parse leaves current at 0 but still returns
-                            // true. Scaling by 1000 turns the reading into milli-units, e.g.
-                            // 0.0125 becomes 12.5.
-                            float.TryParse(val[0], out current);
+                            // A value that does not parse leaves current at 0 and returns false.
+                            // Scaling by 1000 turns the reading into milli-units, e.g. 0.0125
+                            // becomes 12.5.
+                            bRet = float.TryParse(val[0], NumberStyles.Float, CultureInfo.InvariantCulture, out current);
                             current = current * 1000;
-                            bRet = true;
                         }
                     }
 

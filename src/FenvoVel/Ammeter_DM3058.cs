@@ -39,7 +39,7 @@ namespace FenvoVel
                 }
                 respLen = uart.Receive(mRespBuf, mRespBuf.Length);
                 // Init succeeds only if the query reply contains "DCI".
-                if (respLen < 3 || !Encoding.Default.GetString(mRespBuf).Trim('\0').Contains("DCI"))
+                if (respLen < 3 || !Encoding.Default.GetString(mRespBuf, 0, respLen).Trim('\0').Contains("DCI"))
                 {
                     bRet = false;
                 }
@@ -79,7 +79,7 @@ namespace FenvoVel
                     respLen = uart.Receive(mRespBuf, mRespBuf.Length);
                     if (respLen > 6)
                     {
-                        string strResp = Encoding.Default.GetString(mRespBuf).Trim('\0');
+                        string strResp = Encoding.Default.GetString(mRespBuf, 0, respLen).Trim('\0');
                         
                         if (logObj != null)
                         {
@@ -97,10 +97,9 @@ namespace FenvoVel
                             }
 
                             // The first line is parsed and multiplied by 1000, as for the other
-                            // ammeters; a failed parse still returns true with 0.
-                            float.TryParse(val[0], out current);
+                            // ammeters; a failed parse returns false with 0.
+                            bRet = float.TryParse(val[0], NumberStyles.Float, CultureInfo.InvariantCulture, out current);
                             current = current * 1000;
-                            bRet = true;
                             break;
                         }
 

@@ -169,7 +169,7 @@ namespace FenvoVel
 
 		/*
          * 特殊说明：
-         *      计算时间戳的结果与php一样，但是会有8小时时间差
+         *      计算时间戳的结果与php一样
          */
 		public static DateTime UnixTimeStampToDateTime(double unixTimeStamp)
 		{
@@ -181,7 +181,7 @@ namespace FenvoVel
 		
 		public static string GetTimeStampString()
 		{
-			string templongs=Convert.ToInt64((DateTime.Now - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
+			string templongs=Convert.ToInt64((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
 			return templongs;
 		}
 
@@ -189,18 +189,18 @@ namespace FenvoVel
         {
             uint seconds;
             System.TimeSpan span;
-            span = DateTime.Now - new DateTime(1970, 1, 1, 0, 0, 0, 0);
+            span = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0);
             seconds = (uint)span.TotalSeconds;
 
             return seconds;
         }
 
-        public static uint GetTimeStampMilliSeconds()
+        public static ulong GetTimeStampMilliSeconds()
         {
-            uint milliseconds;
+            ulong milliseconds;
             System.TimeSpan span;
-            span = DateTime.Now - new DateTime(1970, 1, 1, 0, 0, 0, 0);
-            milliseconds = (uint)span.TotalMilliseconds;
+            span = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0);
+            milliseconds = (ulong)span.TotalMilliseconds;
 
             return milliseconds;
         }

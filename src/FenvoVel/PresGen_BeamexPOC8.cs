@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -144,10 +145,9 @@ namespace FenvoVel
             try
             {
                 string cmds;
-                // Three decimals are sent, so 12.34567 goes out as 12.346 and the read-back is
-                // compared to the unrounded value; with the current culture a comma may be used as
-                // the decimal separator.
-                string strdata = pressure.ToString("F3");
+                // Three decimals are sent with a decimal point, so 12.34567 goes out as 12.346 and
+                // the read-back is compared to the unrounded value.
+                string strdata = pressure.ToString("F3", CultureInfo.InvariantCulture);
 
                 uart.mSerialPort.ReadTimeout = 500; //ms  
                 // A zero target vents instead of controlling and returns true without any
@@ -189,7 +189,7 @@ namespace FenvoVel
                             {
                                 // If parsing fails, rdValue is 0 and the tolerance compare decides
                                 // the result.
-                                float.TryParse(resps[0], out rdValue);
+                                float.TryParse(resps[0], NumberStyles.Float, CultureInfo.InvariantCulture, out rdValue);
                                 // 精度未设置时先设置为0.02
                                 if (PubData.Check.CPCDeviation == 0)
                                     PubData.Check.CPCDeviation = 0.02F;
@@ -213,8 +213,8 @@ namespace FenvoVel
         }
 
         /// <summary>
-        /// Pressure stays 0 on any failure; true only means a line ending in CRLF came back, even
-        /// if the number did not parse.
+        /// Pressure stays 0 on any failure; true means a line ending in CRLF came back with a
+        /// number.
         /// </summary>
         public static bool GetPressure(Uart uart, out float pressure, Log logObj = null)
         {
@@ -251,8 +251,7 @@ namespace FenvoVel
                         string[] resps = respData.Split('\r');
                         if (resps.Count() > 1)
                         {
-                            float.TryParse(resps[0], out pressure);
-                            result = true;
+                            result = float.TryParse(resps[0], NumberStyles.Float, CultureInfo.InvariantCulture, out pressure);
                         }
                     }
                 }

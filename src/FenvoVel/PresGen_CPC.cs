@@ -101,7 +101,7 @@ namespace FenvoVel
                 // contains "YES".
                 if (respLen > 2)
                 {
-                    if (Encoding.Default.GetString(mRespBuf).Trim('\0').Contains("YES"))
+                    if (Encoding.Default.GetString(mRespBuf, 0, respLen).Trim('\0').Contains("YES"))
                     {
                         result = true;
                     }
@@ -207,9 +207,8 @@ namespace FenvoVel
             try
             {
                 string strVal;
-                // Formatted with three decimals using the current culture, e.g. 2.5f becomes
-                // "2.500".
-                string pressureStr = pressure.ToString("F3");
+                // Formatted with three decimals and a decimal point, e.g. 2.5f becomes "2.500".
+                string pressureStr = pressure.ToString("F3", CultureInfo.InvariantCulture);
                 uart.mSerialPort.ReadTimeout = 500;
                 // A setpoint of exactly 0 vents instead of controlling, and is reported as success
                 // without readback.
@@ -242,7 +241,7 @@ namespace FenvoVel
                             string[] val = strVal.Split('\r');
                             if (val.Count() > 1)
                             {
-                                float.TryParse(val[0], out fPressure);
+                                float.TryParse(val[0], NumberStyles.Float, CultureInfo.InvariantCulture, out fPressure);
                                 // A deviation of 0 is replaced once with 0.02, and this change
                                 // stays in the shared settings.
                                 if (PubData.Check.CPCDeviation == 0) //maintenance
@@ -291,7 +290,7 @@ namespace FenvoVel
             {
                 uart.mSerialPort.ReadTimeout = 500;
                 // Reads the current pressure. The first reply byte is dropped, as in SetPressure,
-                // and a failed parse still returns true with 0.
+                // and a failed parse returns false with 0.
                 uart.Send("?\r\n");
                 
                 respLen = uart.Receive(mRespBuf, mRespBuf.Length);
@@ -308,8 +307,7 @@ namespace FenvoVel
                         string[] val = strResp.Split('\r');
                         if (val.Count() > 1)
                         {
-                            float.TryParse(val[0], out pressure);
-                            bRet = true;
+                            bRet = float.TryParse(val[0], NumberStyles.Float, CultureInfo.InvariantCulture, out pressure);
                         }
                     }
                  }

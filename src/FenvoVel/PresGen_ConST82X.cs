@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -135,7 +136,7 @@ namespace FenvoVel
             try
             {
                 string cmds;
-                string strdata = pressure.ToString("F3");
+                string strdata = pressure.ToString("F3", CultureInfo.InvariantCulture);
 
                 uart.mSerialPort.ReadTimeout = 500; //ms  
                 // A zero target vents and reports success without confirming it.
@@ -172,7 +173,7 @@ namespace FenvoVel
                             string[] resps = respData.Split(',');
                             if (resps.Count() > 1)
                             {
-                                float.TryParse(resps[0], out rdValue);
+                                float.TryParse(resps[0], NumberStyles.Float, CultureInfo.InvariantCulture, out rdValue);
                                 // 精度未设置时先设置为0.02
                                 if (PubData.Check.CPCDeviation == 0)
                                     PubData.Check.CPCDeviation = 0.02F;
@@ -196,8 +197,8 @@ namespace FenvoVel
         }
 
         /// <summary>
-        /// Pressure is 0 on failure; a reply with a comma and CRLF returns true even when the
-        /// number does not parse.
+        /// Pressure is 0 on failure; a reply with a comma and CRLF returns true when the number
+        /// parses.
         /// </summary>
         public static bool GetPressure(Uart uart, out float pressure, Log logObj = null)
         {
@@ -231,8 +232,7 @@ namespace FenvoVel
                         string[] resps = respData.Split(',');
                         if (resps.Count() > 1)
                         {
-                            float.TryParse(resps[0], out pressure);
-                            result = true;
+                            result = float.TryParse(resps[0], NumberStyles.Float, CultureInfo.InvariantCulture, out pressure);
                         }
                     }
                 }

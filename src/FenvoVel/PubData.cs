@@ -326,7 +326,7 @@ namespace FenvoVel
           new Convert { unit = PubData.HartUnit.UNIT_bar, fCoeff = 0.00001, },
           new Convert { unit = PubData.HartUnit.UNIT_mbar, fCoeff = 0.01, },
           new Convert { unit = PubData.HartUnit.UNIT_torr, fCoeff = 0.0075006, },
-          new Convert { unit = PubData.HartUnit.UNIT_ATM, fCoeff = 0.0000099, },
+          new Convert { unit = PubData.HartUnit.UNIT_ATM, fCoeff = 0.0000098692, },
           new Convert { unit = PubData.HartUnit.UNIT_InH2O, fCoeff = 0.0040147, },
           new Convert { unit = PubData.HartUnit.UNIT_InHg, fCoeff = 0.0002953, },
           new Convert { unit = PubData.HartUnit.UNIT_FtH2O, fCoeff = 0.0003346, },

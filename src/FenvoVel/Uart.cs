@@ -136,7 +136,10 @@ namespace FenvoVel
                 {
                     rxBytes = mSerialPort.Read(recvBuf, startIdx, bytesToRead);
                 }
-                catch { }
+                catch
+                {
+                    rxBytes = 0;
+                }
   
                 if (rxBytes > 0)
                 {
@@ -155,7 +158,10 @@ namespace FenvoVel
                     {
                         bytesToRead = mSerialPort.BytesToRead;
                     }
-                    catch { }
+                    catch
+                    {
+                        bytesToRead = 0;
+                    }
                     if (bytesToRead == 0)
                     {
                         break;

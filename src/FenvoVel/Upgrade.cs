@@ -15,20 +15,20 @@ namespace FenvoVel
             {
                 HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(completeUrlPath);
                 request.Timeout = 500;
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                Stream sReader = response.GetResponseStream();
-
-                Stream sWriter = new FileStream(completeFilePath, FileMode.Create);
-
-                int contentSize = sReader.Read(btArray, 0, btArray.Length);
-                while (contentSize > 0)
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                using (Stream sReader = response.GetResponseStream())
+                using (Stream sWriter = new FileStream(completeFilePath, FileMode.Create))
                 {
-                    Application.DoEvents();
-                    sWriter.Write(btArray, 0, contentSize);
-                    contentSize = sReader.Read(btArray, 0, btArray.Length);
+                    int contentSize = sReader.Read(btArray, 0, btArray.Length);
+                    while (contentSize > 0)
+                    {
+                        Application.DoEvents();
+                        sWriter.Write(btArray, 0, contentSize);
+                        contentSize = sReader.Read(btArray, 0, btArray.Length);
+                    }
+                    sWriter.Close();
+                    sReader.Close();
                 }
-                sWriter.Close();
-                sReader.Close();
             }
             catch
             {

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.IO.Ports;
+using System.Reflection;
 using System.Text;
 using Xunit;
 
@@ -117,11 +118,49 @@ namespace FenvoVel.Tests
             // a CPC query with nothing.
             Assert.False(PressureGen.SetPressure(Port("ConST82X"), PressureGen.PRE_GEN_CPC6000, 1.5f));
 
+            // Only the reply itself is read: an earlier, longer reply left "YES" further on in the
+            // shared buffer, and the ConST82X, which ran no leak test, answers NO.
+            byte[] respBuf = (byte[])typeof(PresGen_CPC).GetField("mRespBuf", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Encoding.ASCII.GetBytes("Leak_Pass YES\r\n").CopyTo(respBuf, 0);
+            bool result;
+            Assert.True(PressureGen.GetLeakTestResult(Port("ConST82X"), PressureGen.PRE_GEN_CPC6000, out result));
+            Assert.False(result);
+
             PubData.DebugEn.bPresGen = true;
             Assert.True(PressureGen.SetPressure(new Uart(new SerialPort("none")), PressureGen.PRE_GEN_CPC6000, 3.5f));
             Assert.True(PressureGen.GetPressure(new Uart(new SerialPort("none")), PressureGen.PRE_GEN_CPC6000, out pressure));
             Assert.Equal(3.5f, pressure);
             PubData.DebugEn.bPresGen = false;
+        }
+
+        [Fact]
+        public void DriversUseADecimalPointUnderACommaCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            float value;
+
+            // German: a decimal comma, and a point that groups thousands.
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                File.WriteAllText(Path.Combine(Ports, "current"), "12.5");
+                Assert.True(Ammeter.ReadCurrent(Port("8808A"), Ammeter.AMMETER_8808A, out value));
+                Assert.Equal(12.5f, value, 3);
+                Assert.True(Ammeter.ReadCurrent(Port("DM3058"), Ammeter.AMMETER_DM3058, out value));
+                Assert.Equal(12.5f, value, 3);
+
+                foreach (int type in new int[] { PressureGen.PRE_GEN_CPC6000, PressureGen.PRE_GEN_BEAMEX_POC8, PressureGen.PRE_GEN_CONST82X })
+                {
+                    Uart uart = Port(type == PressureGen.PRE_GEN_CONST82X ? "ConST82X" : "CPC");
+                    Assert.True(PressureGen.SetPressure(uart, type, 1.5f));
+                    Assert.True(PressureGen.GetPressure(uart, type, out value));
+                    Assert.Equal(1.5f, value, 3);
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -49,6 +49,7 @@ namespace FenvoVel.Tests
             Assert.Equal(frame, (Frame)Common.COM_BytesToStruct(buffer, 0, 7, typeof(Frame)));
 
             Assert.Equal(new DateTime(1970, 1, 1, 0, 0, 10), Common.UnixTimeStampToDateTime(10).ToUniversalTime());
+            Assert.InRange((long)Common.GetTimeStampMilliSeconds() - DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), -1000, 1000);
         }
 
         [Fact]
@@ -84,6 +85,7 @@ namespace FenvoVel.Tests
             Assert.Equal(150f, PubData.PresUnitConvert(1.5f, bar, kpa), 3);
             Assert.Equal(1500f, PubData.PresUnitConvert(1.5f, kpa, pa), 3);
             Assert.Equal(0.015f, PubData.PresUnitConvert(1500f, pa, bar), 6);
+            Assert.Equal(1f, PubData.PresUnitConvert(101325f, pa, PubData.HartUnit.UNIT_ATM), 4);
 
             PubData.Param.density = 0.5f;
             Assert.Equal(4903.19f, PubData.PresUnitConvert(1f, m, pa), 2);
