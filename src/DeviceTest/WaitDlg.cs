@@ -47,7 +47,7 @@ namespace DeviceTest
         {
             waitThread = new Thread(obj.Wait_Thread);
             waitThread.IsBackground = true;
-            waitThread.Start((object)obj);
+            waitThread.Start(obj);
         }
         /// <summary>
         /// Only stores the text; the dialog thread copies it to the label on its next poll, within
@@ -96,7 +96,7 @@ namespace DeviceTest
             while (true)
             {
                 //执行等待动画  
-                if (this.Wait_Cartoon((object)obj))
+                if (this.Wait_Cartoon(obj))
                     break;
                 Thread.Sleep(100);
             }
