@@ -178,7 +178,7 @@ namespace FenvoVel
                     // needed before parsing.
                     if (recLen > 6)
                     {
-                        string respData = Encoding.Default.GetString(mRespBuf, (1), recLen - 1).Trim('\0');
+                        string respData = Encoding.Default.GetString(mRespBuf, 1, recLen - 1).Trim('\0');
 
                         if (respData.Contains("\r\n"))
                         {
@@ -237,7 +237,7 @@ namespace FenvoVel
                 {
                     // The first byte is dropped just as in SetPressure, so both reply parsers must
                     // change together.
-                    string respData = Encoding.Default.GetString(mRespBuf, (1), recLen - 1).Trim('\0');
+                    string respData = Encoding.Default.GetString(mRespBuf, 1, recLen - 1).Trim('\0');
                     // The raw reply is logged before the CRLF check, so incomplete replies still
                     // show up in the log.
                     if (logObj != null)

@@ -164,7 +164,7 @@ namespace FenvoVel
                     // unlike the 7 the other model requires.
                     if (recLen > 2)
                     {
-                        string respData = Encoding.Default.GetString(mRespBuf, (0), recLen).Trim('\0');
+                        string respData = Encoding.Default.GetString(mRespBuf, 0, recLen).Trim('\0');
 
                         if (respData.Contains("\r\n"))
                         {
@@ -219,7 +219,7 @@ namespace FenvoVel
                 recLen = uart.Receive(mRespBuf, mRespBuf.Length);
                 if (recLen > 2)
                 {
-                    string respData = Encoding.Default.GetString(mRespBuf, (0), recLen).Trim('\0');
+                    string respData = Encoding.Default.GetString(mRespBuf, 0, recLen).Trim('\0');
                     // The full raw reply is logged, including any fields after the first comma.
                     if (logObj != null)
                     {
