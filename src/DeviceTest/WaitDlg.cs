@@ -64,22 +64,22 @@ namespace DeviceTest
         public bool Wait_Cartoon(object obj)
         {
             bool ret = false;
-            WaitDlg newth = (WaitDlg)obj;
+            WaitDlg wd = (WaitDlg)obj;
             // When called from the dialog thread, the label update is marshalled through Invoke;
             // the return value of that call is dropped, so this path returns false.
-            if (newth.label_gif.InvokeRequired)
+            if (wd.label_gif.InvokeRequired)
             {
-                waitingFunc WaitForm_Cartoon = new waitingFunc(newth.Wait_Cartoon);
+                waitingFunc WaitForm_Cartoon = new waitingFunc(wd.Wait_Cartoon);
 
-                newth.Invoke(WaitForm_Cartoon, new object[] { newth });
+                wd.Invoke(WaitForm_Cartoon, new object[] { wd });
             }
             else
             {
                 this.label_gif.Text = this.mContent;
-                newth.label_gif.Refresh();
-                if (newth.waitExit)
+                wd.label_gif.Refresh();
+                if (wd.waitExit)
                 {
-                    newth.Close();
+                    wd.Close();
                     ret = true;
                 }
             }

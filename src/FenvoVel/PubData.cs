@@ -37,15 +37,15 @@ namespace FenvoVel
         public static byte u8RespCode2;
         public static string GetUintString(byte unitVal)
         {
-            byte[] hartUint = { 11, 12, 237, 6, 7, 8, 13, 14, 1, 2, 3, 4, 5, 9, 10, 45, 48, 49 };
-            string[] strUint = { "Pa", "kPa", "MPa", "psi", "bar", "mbar", "Torr", "atm", "inH2O", "inHg", "ftH2O", "mmH2O", "mmHg", "g/cm2", "kg/cm2", "m", "cm", "mm" };
+            byte[] hartUnit = { 11, 12, 237, 6, 7, 8, 13, 14, 1, 2, 3, 4, 5, 9, 10, 45, 48, 49 };
+            string[] strUnit = { "Pa", "kPa", "MPa", "psi", "bar", "mbar", "Torr", "atm", "inH2O", "inHg", "ftH2O", "mmH2O", "mmHg", "g/cm2", "kg/cm2", "m", "cm", "mm" };
             string strRet = "";
 
-            for (int i = 0; i < hartUint.Length; i++)
+            for (int i = 0; i < hartUnit.Length; i++)
             {
-                if (hartUint[i] == unitVal)
+                if (hartUnit[i] == unitVal)
                 {
-                    strRet = strUint[i];
+                    strRet = strUnit[i];
                     break;
                 }
             }
@@ -55,12 +55,12 @@ namespace FenvoVel
 
         public static byte GetUnitValue(int selectIdx)
         {
-            byte[] hartUint = { 11, 12, 237, 6, 7, 8, 13, 14, 1, 2, 3, 4, 5, 9, 10, 45, 48, 49 };
+            byte[] hartUnit = { 11, 12, 237, 6, 7, 8, 13, 14, 1, 2, 3, 4, 5, 9, 10, 45, 48, 49 };
             byte unitVal = 0;
 
             if (selectIdx >= 0)
             {
-                unitVal = hartUint[selectIdx];
+                unitVal = hartUnit[selectIdx];
             }
 
             return unitVal;
@@ -68,12 +68,12 @@ namespace FenvoVel
 
         public static int GetUnitSelectIdx(byte unitVal)
         {
-            byte[] hartUint = { 11, 12, 237, 6, 7, 8, 13, 14, 1, 2, 3, 4, 5, 9, 10, 45, 48, 49 };
+            byte[] hartUnit = { 11, 12, 237, 6, 7, 8, 13, 14, 1, 2, 3, 4, 5, 9, 10, 45, 48, 49 };
             int selectIdx = 0;
 
-            for (int i = 0; i < hartUint.Length; i++)
+            for (int i = 0; i < hartUnit.Length; i++)
             {
-                if (hartUint[i] == unitVal)
+                if (hartUnit[i] == unitVal)
                 {
                     selectIdx = i;
                     break;
